@@ -55,6 +55,7 @@ namespace RunestoneRecords.Example
             PlayTheGame();
 
             // BepInEx loads the plug-in before Jotunn's GUI exists; Jotunn then announces it.
+            GUIManager.CustomGUIFront = null;
             pluginObject = new GameObject("BepInEx_Manager");
             Plugin = pluginObject.AddComponent<Plugin>();
             GUIManager.CustomGUIFront = Layer(guiCanvas, "CustomGUIFront");

@@ -290,3 +290,59 @@ internal sealed class AchievementDragHandle : MonoBehaviour, IBeginDragHandler, 
         Finished?.Invoke();
     }
 }
+
+internal sealed class AchievementTrackerResizeHandle : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+{
+    internal RectTransform Target;
+    internal Action<float> Changed;
+    internal Action Finished;
+    private Vector2 startPointer;
+    private float startScale;
+    private float startHeight;
+    private bool dragging;
+
+    public void OnBeginDrag(PointerEventData eventData)
+    {
+        RectTransform space = Target == null ? null : Target.parent as RectTransform;
+        // A drag counts only if the press maps into the parent's space. Otherwise OnDrag and
+        // OnEndDrag do nothing.
+        dragging = space != null && RectTransformUtility.ScreenPointToLocalPointInRectangle(
+            space, eventData.position, eventData.pressEventCamera, out startPointer);
+        if (!dragging)
+        {
+            return;
+        }
+        startScale = Target.localScale.y;
+        startHeight = Target.rect.height * startScale;
+    }
+
+    public void OnDrag(PointerEventData eventData)
+    {
+        if (!dragging || Target == null)
+        {
+            return;
+        }
+        RectTransform space = Target.parent as RectTransform;
+        if (space == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(
+            space, eventData.position, eventData.pressEventCamera, out Vector2 pointer))
+        {
+            return;
+        }
+        // The panel keeps its top-right corner and the grip sits on its lower edge, so the scaled
+        // height follows the downward travel from the drag start. For example, a 200-tall panel
+        // at scale 1 dragged 50 down requests 1.25.
+        float travel = startPointer.y - pointer.y;
+        Changed?.Invoke(startScale * (startHeight + travel) / Mathf.Max(1, startHeight));
+    }
+
+    public void OnEndDrag(PointerEventData eventData)
+    {
+        if (!dragging)
+        {
+            return;
+        }
+        dragging = false;
+        // Finished fires only for drags that actually began.
+        Finished?.Invoke();
+    }
+}
