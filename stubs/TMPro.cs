@@ -38,6 +38,6 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public bool isFocused => EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
+        public bool isFocused => isActiveAndEnabled && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
     }
 }

@@ -82,7 +82,7 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public bool isFocused => EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
+        public bool isFocused => isActiveAndEnabled && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
 
         public string text
         {
