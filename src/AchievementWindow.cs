@@ -70,27 +70,27 @@ internal sealed class AchievementWindow : IDisposable
         // The header fills the top 148 units, which StatisticsPanel leaves free.
         RectTransform header = AchievementUi.Box(panel, "Drag Journal", AchievementUi.Dark, new Vector2(0, 1), Vector2.one, new Vector2(14, -54), new Vector2(-14, -12), true);
         header.gameObject.AddComponent<AchievementDragHandle>().Target = panel;
-        Rect(AchievementUi.Text(header, "Title", "RUNESTONE RECORDS", 22, AchievementUi.Gold).rectTransform, Vector2.zero, Vector2.one, new Vector2(14, 1), new Vector2(-120, -1));
+        StatisticsPanel.Rect(AchievementUi.Text(header, "Title", "RUNESTONE RECORDS", 22, AchievementUi.Gold).rectTransform, Vector2.zero, Vector2.one, new Vector2(14, 1), new Vector2(-120, -1));
         Button close = AchievementUi.Button(panel, "Close", "Close", 16);
-        Rect(close.transform as RectTransform, Vector2.one, Vector2.one, new Vector2(-112, -50), new Vector2(-18, -16));
+        StatisticsPanel.Rect(close.transform as RectTransform, Vector2.one, Vector2.one, new Vector2(-112, -50), new Vector2(-18, -16));
         close.onClick.AddListener(owner.CloseWindow);
         summary = AchievementUi.Text(panel, "Summary", "", 17, AchievementUi.Muted);
-        Rect(summary.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(16, -90), new Vector2(-16, -58));
+        StatisticsPanel.Rect(summary.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(16, -90), new Vector2(-16, -58));
         achievementsTab = Tab("Achievements", 14);
         statisticsTab = Tab("Statistics", 204);
 
         achievementsContent = AchievementUi.Fill(panel, "Achievements Content", Vector2.zero, Vector2.zero).gameObject;
         RectTransform column = AchievementUi.Box(achievementsContent.transform, "Achievement Filters", AchievementUi.Dark, Vector2.zero, new Vector2(0, 1), new Vector2(14, 14), new Vector2(224, -148));
-        Rect(AchievementUi.Text(column, "Heading", "FILTERS", 19, AchievementUi.Gold).rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(14, -38), new Vector2(-10, -8));
+        StatisticsPanel.Rect(AchievementUi.Text(column, "Heading", "FILTERS", 19, AchievementUi.Gold).rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(14, -38), new Vector2(-10, -8));
         hideCompletedFilter = Filter(column, 0, "Hide completed", () => hideCompleted = !hideCompleted);
         hideSecretsFilter = Filter(column, 1, "Hide locked secrets", () => owner.SetHideLockedSecrets(!owner.HideLockedSecrets));
         missingOnlyFilter = Filter(column, 2, "Missing requirements only", () => missingOnly = !missingOnly);
         pinCount = AchievementUi.Text(column, "Pinned", "", 16, AchievementUi.Muted);
-        Rect(pinCount.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(14, -230), new Vector2(-10, -196));
-        Rect(AchievementUi.Text(column, "Hint", "F7  •  Esc to close", 14, AchievementUi.Muted).rectTransform, Vector2.zero, new Vector2(1, 0), new Vector2(12, 12), new Vector2(-10, 38));
+        StatisticsPanel.Rect(pinCount.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(14, -230), new Vector2(-10, -196));
+        StatisticsPanel.Rect(AchievementUi.Text(column, "Hint", "F7  •  Esc to close", 14, AchievementUi.Muted).rectTransform, Vector2.zero, new Vector2(1, 0), new Vector2(12, 12), new Vector2(-10, 38));
         RectTransform main = AchievementUi.Box(achievementsContent.transform, "Achievements Main", new Color(.095f, .075f, .06f, .93f), Vector2.zero, Vector2.one, new Vector2(234, 14), new Vector2(-14, -148));
         scroll = AchievementUi.Scroll(main, "Achievement List", 260);
-        Rect(scroll.transform as RectTransform, Vector2.zero, Vector2.one, new Vector2(10, 11), new Vector2(-10, -10));
+        StatisticsPanel.Rect(scroll.transform as RectTransform, Vector2.zero, Vector2.one, new Vector2(10, 11), new Vector2(-10, -10));
         state = AchievementUi.Text(scroll.content, "Achievement State", "", 19, AchievementUi.Muted, TextAlignmentOptions.Center);
         state.gameObject.AddComponent<LayoutElement>().preferredHeight = 100;
 
@@ -187,7 +187,7 @@ internal sealed class AchievementWindow : IDisposable
             if (group.Count == 0) continue;
             LayoutElement heading = AchievementUi.Layout(scroll.content, "Heading " + category, 34);
             string count = group.Count(i => i.Unlocked) + " / " + group.Count + " completed";
-            Rect(AchievementUi.Text(heading.transform, "Heading", category.ToUpperInvariant() + "  •  " + count, 17, AchievementUi.Gold).rectTransform, Vector2.zero, Vector2.one, new Vector2(8, 0), Vector2.zero);
+            StatisticsPanel.Rect(AchievementUi.Text(heading.transform, "Heading", category.ToUpperInvariant() + "  •  " + count, 17, AchievementUi.Gold).rectTransform, Vector2.zero, Vector2.one, new Vector2(8, 0), Vector2.zero);
             foreach (AchievementProgress item in group) CreateRow(item);
             shown += group.Count;
         }
@@ -207,7 +207,7 @@ internal sealed class AchievementWindow : IDisposable
     private Button Tab(string tab, float left)
     {
         Button button = AchievementUi.Button(panel, tab, tab, 17);
-        Rect(button.transform as RectTransform, new Vector2(0, 1), new Vector2(0, 1), new Vector2(left, -138), new Vector2(left + 180, -98));
+        StatisticsPanel.Rect(button.transform as RectTransform, new Vector2(0, 1), new Vector2(0, 1), new Vector2(left, -138), new Vector2(left + 180, -98));
         button.onClick.AddListener(() =>
         {
             owner.SaveSelectedTab(tab);
@@ -219,7 +219,7 @@ internal sealed class AchievementWindow : IDisposable
     private Button Filter(Transform column, int index, string caption, Action toggle)
     {
         Button button = AchievementUi.Button(column, caption, caption, 16);
-        Rect(button.transform as RectTransform, new Vector2(0, 1), Vector2.one, new Vector2(8, -92 - index * 49), new Vector2(-8, -49 - index * 49));
+        StatisticsPanel.Rect(button.transform as RectTransform, new Vector2(0, 1), Vector2.one, new Vector2(8, -92 - index * 49), new Vector2(-8, -49 - index * 49));
         button.onClick.AddListener(() =>
         {
             toggle();
@@ -302,10 +302,10 @@ internal sealed class AchievementWindow : IDisposable
         float summaryHeight = Mathf.Max(20, Mathf.Ceil(view.Summary.GetPreferredValues(view.Summary.text, Mathf.Max(80, listWidth - 182), 0).y) + 4);
         view.Summary.rectTransform.offsetMin = new Vector2(70, -56 - summaryHeight);
         view.Bar = AchievementUi.Bar(row.transform, "Progress", item.Unlocked ? AchievementUi.Done : AchievementUi.Gold);
-        Rect(view.Bar.transform.parent as RectTransform, new Vector2(0, 1), Vector2.one, new Vector2(70, -66 - summaryHeight), new Vector2(-112, -58 - summaryHeight));
+        StatisticsPanel.Rect(view.Bar.transform.parent as RectTransform, new Vector2(0, 1), Vector2.one, new Vector2(70, -66 - summaryHeight), new Vector2(-112, -58 - summaryHeight));
         AchievementUi.SetBar(view.Bar, item.Fraction);
         view.Pin = AchievementUi.Button(row.transform, "Pin " + item.Id, owner.IsTracked(item.Id) ? "Unpin" : "Pin", 15);
-        Rect(view.Pin.transform as RectTransform, Vector2.one, Vector2.one, new Vector2(-100, -46), new Vector2(-12, -12));
+        StatisticsPanel.Rect(view.Pin.transform as RectTransform, Vector2.one, Vector2.one, new Vector2(-100, -46), new Vector2(-12, -12));
         view.Pin.onClick.AddListener(() => owner.ToggleTracked(item.Id));
         float height = Mathf.Max(70, 76 + summaryHeight);
         layout.preferredHeight = expanded.Contains(item.Id) ? Requirements(row.transform, item, view, height) : height;
@@ -327,7 +327,7 @@ internal sealed class AchievementWindow : IDisposable
         foreach (int index in indexes.Except(collection)) y = Criterion(box, item, index, view, y);
         if (collection.Count > 0)
         {
-            Rect(AchievementUi.Text(box, "Collection", "COLLECTION", 13, AchievementUi.Gold).rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(10, -y - 22), new Vector2(-10, -y));
+            StatisticsPanel.Rect(AchievementUi.Text(box, "Collection", "COLLECTION", 13, AchievementUi.Gold).rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(10, -y - 22), new Vector2(-10, -y));
             y += 24;
         }
         foreach (int index in collection) y = Criterion(box, item, index, view, y);
@@ -338,11 +338,11 @@ internal sealed class AchievementWindow : IDisposable
     {
         CriterionView line = new CriterionView { Index = index };
         line.Label = AchievementUi.Text(box, "Requirement " + index, item.Criteria[index].Label, 14, AchievementUi.Ink);
-        Rect(line.Label.rectTransform, new Vector2(0, 1), new Vector2(.6f, 1), new Vector2(10, -y - 22), new Vector2(-4, -y));
+        StatisticsPanel.Rect(line.Label.rectTransform, new Vector2(0, 1), new Vector2(.6f, 1), new Vector2(10, -y - 22), new Vector2(-4, -y));
         line.Value = AchievementUi.Text(box, "Value " + index, "", 14, AchievementUi.Muted, TextAlignmentOptions.MidlineRight);
-        Rect(line.Value.rectTransform, new Vector2(.6f, 1), Vector2.one, new Vector2(4, -y - 22), new Vector2(-10, -y));
+        StatisticsPanel.Rect(line.Value.rectTransform, new Vector2(.6f, 1), Vector2.one, new Vector2(4, -y - 22), new Vector2(-10, -y));
         line.Bar = AchievementUi.Bar(box, "Bar " + index, AchievementUi.Gold);
-        Rect(line.Bar.transform.parent as RectTransform, new Vector2(0, 1), Vector2.one, new Vector2(10, -y - 29), new Vector2(-10, -y - 24));
+        StatisticsPanel.Rect(line.Bar.transform.parent as RectTransform, new Vector2(0, 1), Vector2.one, new Vector2(10, -y - 29), new Vector2(-10, -y - 24));
         Paint(line, item.Criteria[index]);
         view.Criteria.Add(line);
         return y + 32;
@@ -366,16 +366,8 @@ internal sealed class AchievementWindow : IDisposable
     private static TextMeshProUGUI Line(Transform parent, string name, string value, int size, Color color, float top, float height)
     {
         TextMeshProUGUI text = AchievementUi.Text(parent, name, value, size, color);
-        Rect(text.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(70, -top - height), new Vector2(-112, -top));
+        StatisticsPanel.Rect(text.rectTransform, new Vector2(0, 1), Vector2.one, new Vector2(70, -top - height), new Vector2(-112, -top));
         return text;
-    }
-
-    private static void Rect(RectTransform rect, Vector2 min, Vector2 max, Vector2 offsetMin, Vector2 offsetMax)
-    {
-        rect.anchorMin = min;
-        rect.anchorMax = max;
-        rect.offsetMin = offsetMin;
-        rect.offsetMax = offsetMax;
     }
 
     /// <summary>

@@ -455,7 +455,7 @@ namespace RunestoneRecords
             return text;
         }
 
-        private static void Rect(RectTransform rect, Vector2 min, Vector2 max, Vector2 offsetMin, Vector2 offsetMax)
+        internal static void Rect(RectTransform rect, Vector2 min, Vector2 max, Vector2 offsetMin, Vector2 offsetMax)
         {
             rect.anchorMin = min;
             rect.anchorMax = max;

@@ -201,7 +201,6 @@ namespace BepInEx.Configuration
             if (typeof(T) == typeof(string)) parsed = text;
             else if (typeof(T) == typeof(bool) && bool.TryParse(text, out bool flag)) parsed = flag;
             else if (typeof(T) == typeof(float) && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float number)) parsed = number;
-            else if (typeof(T) == typeof(int) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int whole)) parsed = whole;
             else if (typeof(T) == typeof(KeyboardShortcut)) parsed = KeyboardShortcut.Deserialize(text);
             value = parsed == null ? default : (T)parsed;
             return parsed != null;
@@ -240,16 +239,6 @@ namespace BepInEx.Configuration
         public override string ToString()
         {
             return string.Join(" + ", new[] { MainKey }.Concat(Modifiers));
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is KeyboardShortcut other && MainKey == other.MainKey && Modifiers.SequenceEqual(other.Modifiers);
-        }
-
-        public override int GetHashCode()
-        {
-            return MainKey.GetHashCode();
         }
     }
 }
