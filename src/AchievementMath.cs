@@ -93,10 +93,9 @@ namespace RunestoneRecords
                 denominator += pair.Item2;
             }
 
-            // The capped sum must be strictly greater. Targets 100 and 100 with 150 and 60
-            // recorded give 115 + 60 = 175 of 200, which is unmet. A sum exactly equal to the
-            // total also stays unmet.
-            return denominator > 0f && numerator > denominator;
+            // The capped sum must reach the total. Targets 100 and 100 with 150 and 60 recorded
+            // give 115 + 60 = 175 of 200, which is unmet. A sum exactly equal to the total is met.
+            return denominator > 0f && numerator >= denominator;
         }
     }
 }

@@ -99,8 +99,8 @@ namespace RunestoneRecords
                             string leniencyValue = (fraction * 100f).ToString(
                                 "0", CultureInfo.InvariantCulture) + "%";
                             // The fraction is clamped at 1, while completion needs the capped sum
-                            // to exceed the total. The bar can therefore read 100% and still be
-                            // incomplete, and the suffix marks that state.
+                            // to reach the total. Should the bar read 100% and still be
+                            // incomplete, the suffix marks that state.
                             if (fraction >= 1f && !complete)
                             {
                                 leniencyValue += " — exceed total";

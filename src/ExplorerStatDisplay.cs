@@ -2,8 +2,8 @@ using System.Globalization;
 
 namespace RunestoneRecords
 {
-    // The East and West exploration keys are displayed under the opposite
-    // direction; the shown progress is capped at the target.
+    // Each exploration key is displayed under its own direction; the shown
+    // progress is capped at the target.
     internal static class ExplorerStatDisplay
     {
         internal static bool TryFormat(string stat, float current, float target,
@@ -15,12 +15,12 @@ namespace RunestoneRecords
             {
                 case "ExploreNorth": cardinal = "North"; noMap = false; break;
                 case "ExploreSouth": cardinal = "South"; noMap = false; break;
-                case "ExploreEast": cardinal = "West"; noMap = false; break;
-                case "ExploreWest": cardinal = "East"; noMap = false; break;
+                case "ExploreEast": cardinal = "East"; noMap = false; break;
+                case "ExploreWest": cardinal = "West"; noMap = false; break;
                 case "ExploreNorthNoMap": cardinal = "North"; noMap = true; break;
                 case "ExploreSouthNoMap": cardinal = "South"; noMap = true; break;
-                case "ExploreEastNoMap": cardinal = "West"; noMap = true; break;
-                case "ExploreWestNoMap": cardinal = "East"; noMap = true; break;
+                case "ExploreEastNoMap": cardinal = "East"; noMap = true; break;
+                case "ExploreWestNoMap": cardinal = "West"; noMap = true; break;
                 // Any other key returns false with null outputs, so the caller falls back to
                 // generic formatting.
                 default: label = null; value = null; return false;

@@ -262,7 +262,9 @@ namespace RunestoneRecords
             {
                 return;
             }
-            if (preserve)
+            // Before the first Render after Create, structure is "" and the fresh scroll holds no
+            // position worth keeping, so the saved one is restored instead.
+            if (preserve && structure != "")
             {
                 RememberPositions();
             }

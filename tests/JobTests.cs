@@ -83,7 +83,8 @@ namespace RunestoneRecords.Tests
             string screen = host.Show();
             Assert.Contains("EXPLORATION  •  1 / 2 completed", screen);
             Assert.Contains("[Achievement jumper]\n  Light on Your Feet\n  General  •  Normal\n  40 / 100\n    Next: Jumps  40 / 100\n  bar 40%", screen);
-            Assert.Contains("Construction allowance\n  100% — exceed total", screen);
+            Assert.Contains("Master Builder\n  Building  •  Normal\n  3 / 3 requirements", screen);
+            Assert.Contains("Construction allowance\n  100%\n", screen);
             Assert.Contains("COLLECTION\n  Troll — Total\n  0 / 1", screen);
             Assert.Contains("Neck — Ranged\n  4 / 4", screen);
             Assert.Contains("Forager\n  Collections  •  Normal\n  1 / 7 requirements\n    Next: Find Stone  0 / 10", screen);
@@ -147,11 +148,13 @@ namespace RunestoneRecords.Tests
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Start();
-            Run("stat DistanceWalk 1500", "stat ExploreNorth 90061", "record pickups Wood 12", "key F7", "click Statistics", "click Category Exploration");
+            Run("stat DistanceWalk 1500", "stat ExploreNorth 90061", "stat ExploreEast 30", "stat ExploreWestNoMap 20", "record pickups Wood 12", "key F7", "click Statistics", "click Category Exploration");
             string screen = host.Show();
             Assert.Contains("Astrid — Recorded statistics", screen);
             Assert.Contains("Distance walked\n  1.50 km", screen);
             Assert.Contains("Explore North\n  25:01:01", screen);
+            Assert.Contains("Explore East\n  00:00:30", screen);
+            Assert.Contains("Explore West without map\n  00:00:20", screen);
             Assert.DoesNotContain("Jumps", screen);
             Run("click Category All", "type wood");
             screen = host.Show();

@@ -28,14 +28,14 @@ namespace RunestoneRecords.Tests
         }
 
         [Fact]
-        public void LenientAllowanceCapsEachShareAndNeedsMoreThanTheTotal()
+        public void LenientAllowanceCapsEachShareAndNeedsTheTotal()
         {
             var capped = new[] { Tuple.Create(150f, 100f), Tuple.Create(60f, 100f) };
             Assert.Equal(0.875f, AchievementMath.LenientFraction(capped));
             Assert.False(AchievementMath.LenientMet(capped));
             var exact = new[] { Tuple.Create(100f, 100f), Tuple.Create(100f, 100f) };
             Assert.Equal(1f, AchievementMath.LenientFraction(exact));
-            Assert.False(AchievementMath.LenientMet(exact));
+            Assert.True(AchievementMath.LenientMet(exact));
             Assert.True(AchievementMath.LenientMet(new[] { Tuple.Create(115f, 100f), Tuple.Create(90f, 100f) }));
         }
 
@@ -82,13 +82,13 @@ namespace RunestoneRecords.Tests
         }
 
         [Fact]
-        public void ExplorerStatDisplaySwapsEastAndWestAndCapsProgress()
+        public void ExplorerStatDisplayNamesEachDirectionAndCapsProgress()
         {
             Assert.True(ExplorerStatDisplay.TryFormat("ExploreEastNoMap", 1500, 1000, out string label, out string value));
-            Assert.Equal("Explore West without map", label);
+            Assert.Equal("Explore East without map", label);
             Assert.Equal("1000 / 1000", value);
             Assert.True(ExplorerStatDisplay.TryFormat("ExploreWest", 2.5f, 10, out label, out value));
-            Assert.Equal("Explore East", label);
+            Assert.Equal("Explore West", label);
             Assert.Equal("2.5 / 10", value);
             Assert.False(ExplorerStatDisplay.TryFormat("Jumps", 1, 1, out label, out value));
         }
