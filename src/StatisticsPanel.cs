@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JotunnLib = Jotunn;
-using TextMeshPro = TMPro;
+using Jotunn.Managers;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -15,8 +15,8 @@ namespace RunestoneRecords
         private GameObject root;
         private InputField search;
         private ScrollRect scroll;
-        private TextMeshPro.TextMeshProUGUI state;
-        private TextMeshPro.TextMeshProUGUI historyNote;
+        private TextMeshProUGUI state;
+        private TextMeshProUGUI historyNote;
         private RectTransform columnHeadings;
         private RectTransform main;
         private string category;
@@ -97,15 +97,15 @@ namespace RunestoneRecords
                 searchCollapsed.Clear();
                 Render(false);
             });
-            historyNote = AchievementUi.Text(main, "History Coverage", "Recorded totals for this character. Historical coverage varies; earlier activity may be missing. — means unavailable.", 14, AchievementUi.Muted, TextMeshPro.TextAlignmentOptions.TopLeft);
+            historyNote = AchievementUi.Text(main, "History Coverage", "Recorded totals for this character. Historical coverage varies; earlier activity may be missing. — means unavailable.", 14, AchievementUi.Muted, TextAlignmentOptions.TopLeft);
             Rect(historyNote.rectTransform, new Vector2(0f, 1f), Vector2.one, new Vector2(13f, -98f), new Vector2(-13f, -50f));
             RectTransform headings = AchievementUi.Box(main, "Column Headings", AchievementUi.Dark, new Vector2(0f, 1f), Vector2.one, new Vector2(10f, -126f), new Vector2(-10f, -99f), false);
             columnHeadings = headings;
             Rect(AchievementUi.Text(headings, "Statistic Column", "STATISTIC", 14, AchievementUi.Gold).rectTransform, Vector2.zero, new Vector2(.65f, 1f), new Vector2(10f, 0f), Vector2.zero);
-            Rect(AchievementUi.Text(headings, "Value Column", "RECORDED VALUE", 13, AchievementUi.Gold, TextMeshPro.TextAlignmentOptions.MidlineRight).rectTransform, new Vector2(.65f, 0f), Vector2.one, Vector2.zero, new Vector2(-23f, 0f));
+            Rect(AchievementUi.Text(headings, "Value Column", "RECORDED VALUE", 13, AchievementUi.Gold, TextAlignmentOptions.MidlineRight).rectTransform, new Vector2(.65f, 0f), Vector2.one, Vector2.zero, new Vector2(-23f, 0f));
             scroll = AchievementUi.Scroll(main, "Statistics List", 260f);
             Rect(scroll.transform as RectTransform, Vector2.zero, Vector2.one, new Vector2(10f, 11f), new Vector2(-10f, -132f));
-            state = AchievementUi.Text(scroll.content, "Statistics State", "", 19, AchievementUi.Muted, TextMeshPro.TextAlignmentOptions.Center);
+            state = AchievementUi.Text(scroll.content, "Statistics State", "", 19, AchievementUi.Muted, TextAlignmentOptions.Center);
             state.gameObject.AddComponent<LayoutElement>().preferredHeight = 100f;
             // The panel starts hidden. SetVisible(true) does the first Render.
             root.SetActive(false);
@@ -366,7 +366,7 @@ namespace RunestoneRecords
                     Render();
                 });
             }
-            TextMeshPro.TextMeshProUGUI label = AchievementUi.Text(header.transform, "Statistic", (expandable ? (open ? "−  " : "+  ") : "") + item.Label, 17, AchievementUi.Ink);
+            TextMeshProUGUI label = AchievementUi.Text(header.transform, "Statistic", (expandable ? (open ? "−  " : "+  ") : "") + item.Label, 17, AchievementUi.Ink);
             label.richText = false; // Statistic names/display records must remain inert game text.
             // Width of the 65% label column minus its margins, at least 70 px, so wrapped labels
             // get taller rows.
@@ -376,7 +376,7 @@ namespace RunestoneRecords
             float labelHeight = Mathf.Max(44f, Mathf.Ceil(label.GetPreferredValues(label.text, textWidth, 0f).y) + 16f);
             Rect(header.transform as RectTransform, new Vector2(0f, 1f), Vector2.one, new Vector2(0f, -labelHeight), Vector2.zero);
             Rect(label.rectTransform, Vector2.zero, new Vector2(.65f, 1f), new Vector2(12f, 4f), new Vector2(-8f, -4f));
-            TextMeshPro.TextMeshProUGUI value = AchievementUi.Text(header.transform, "Recorded Value", item.Display, 17, AchievementUi.Gold, TextMeshPro.TextAlignmentOptions.MidlineRight);
+            TextMeshProUGUI value = AchievementUi.Text(header.transform, "Recorded Value", item.Display, 17, AchievementUi.Gold, TextAlignmentOptions.MidlineRight);
             Rect(value.rectTransform, new Vector2(.65f, 0), Vector2.one, new Vector2(2f, 4f), new Vector2(-12f, -4f));
             value.enableAutoSizing = true;
             value.fontSizeMin = 12f;
@@ -385,7 +385,7 @@ namespace RunestoneRecords
             float noteHeight = 0f;
             if (!string.IsNullOrEmpty(item.Note))
             {
-                TextMeshPro.TextMeshProUGUI note = AchievementUi.Text(row.transform, "Statistic Note", item.Note, 13, AchievementUi.Muted, TextMeshPro.TextAlignmentOptions.TopLeft);
+                TextMeshProUGUI note = AchievementUi.Text(row.transform, "Statistic Note", item.Note, 13, AchievementUi.Muted, TextAlignmentOptions.TopLeft);
                 noteHeight = Mathf.Ceil(note.GetPreferredValues(item.Note, Mathf.Max(80f, listWidth - 30f), 0f).y) + 10f;
                 Rect(note.rectTransform, new Vector2(0f, 1f), Vector2.one, new Vector2(12f, -labelHeight - noteHeight), new Vector2(-12f, -labelHeight));
             }
@@ -408,14 +408,14 @@ namespace RunestoneRecords
             foreach (StatisticRecord child in visibleDetails)
             {
                 LayoutElement childRow = AchievementUi.Layout(detailList.content, "Entry " + child.Id, DetailHeight(child));
-                TextMeshPro.TextMeshProUGUI childLabel = AchievementUi.Text(childRow.transform, "Entry", child.Label, 15, AchievementUi.Ink);
+                TextMeshProUGUI childLabel = AchievementUi.Text(childRow.transform, "Entry", child.Label, 15, AchievementUi.Ink);
                 childLabel.richText = false;
                 if (child.Breakdown.Count > 0)
                 {
                     childLabel.color = AchievementUi.Gold;
                 }
                 Rect(childLabel.rectTransform, Vector2.zero, new Vector2(.65f, 1f), new Vector2(9f, 3f), new Vector2(-8f, -3f));
-                TextMeshPro.TextMeshProUGUI childValue = AchievementUi.Text(childRow.transform, "Value", child.Display, 15, AchievementUi.Muted, TextMeshPro.TextAlignmentOptions.MidlineRight);
+                TextMeshProUGUI childValue = AchievementUi.Text(childRow.transform, "Value", child.Display, 15, AchievementUi.Muted, TextAlignmentOptions.MidlineRight);
                 Rect(childValue.rectTransform, new Vector2(.65f, 0), Vector2.one, Vector2.zero, new Vector2(-9f, 0f));
                 childValue.enableAutoSizing = true;
                 childValue.fontSizeMin = 11f;
@@ -449,7 +449,7 @@ namespace RunestoneRecords
         private static Text LegacyText(Transform parent, string name, string value, Color color)
         {
             Text text = AchievementUi.Fill(parent, name, new Vector2(10f, 2f), new Vector2(-9f, -2f)).gameObject.AddComponent<Text>();
-            text.font = JotunnLib.Managers.GUIManager.Instance.AveriaSerif;
+            text.font = GUIManager.Instance.AveriaSerif;
             text.fontSize = 17;
             text.alignment = TextAnchor.MiddleLeft;
             text.color = color;
@@ -487,7 +487,7 @@ namespace RunestoneRecords
 
         private sealed class ValueView
         {
-            internal TextMeshPro.TextMeshProUGUI Value;
+            internal TextMeshProUGUI Value;
         }
     }
 }
