@@ -56,7 +56,7 @@ namespace RunestoneRecords
         private AchievementSnapshot snapshot = AchievementSnapshot.Waiting("Loading...");
         private StatisticsSnapshot statisticsSnapshot = StatisticsSnapshot.Waiting("Loading statistics...");
         private long characterId;
-        private UnityEngine.Vector2 trackerPosition;
+        private Vector2 trackerPosition;
         private float trackerScaleValue;
         private bool inputBlocked;
         private bool readyLogged;
@@ -65,14 +65,14 @@ namespace RunestoneRecords
         private int screenHeight;
 
         internal IReadOnlyList<string> TrackedIds { get { return trackedIds; } }
-        internal UnityEngine.Vector2 TrackerPosition { get { return trackerPosition; } }
+        internal Vector2 TrackerPosition { get { return trackerPosition; } }
         internal float TrackerScale { get { return trackerScaleValue; } }
         /// <summary>
         /// The tracker is shown only when it is enabled and at least one pin exists.
         /// </summary>
         internal bool ShowTracker { get { return trackerEnabled != null && trackerEnabled.Value && trackedIds.Count > 0; } }
         internal bool HideLockedSecrets { get { return hideLockedSecrets != null && hideLockedSecrets.Value; } }
-        internal UnityEngine.Vector2 WindowSize { get { return new UnityEngine.Vector2(windowWidth.Value, windowHeight.Value); } }
+        internal Vector2 WindowSize { get { return new Vector2(windowWidth.Value, windowHeight.Value); } }
         /// <summary>
         /// Any stored value other than "Statistics" falls back to the achievements tab.
         /// </summary>
@@ -104,7 +104,7 @@ namespace RunestoneRecords
             trackerScale = Config.Bind("Tracker", "Scale", 1f, "Tracker size multiplier. Drag its lower-right corner while the journal is open to change this.");
 
             if (migratedConfig) Config.Save();
-            trackerPosition = new UnityEngine.Vector2(trackerX.Value, trackerY.Value);
+            trackerPosition = new Vector2(trackerX.Value, trackerY.Value);
             trackerScaleValue = trackerScale.Value;
             window = new AchievementWindow(this);
             tracker = new AchievementTracker(this);
@@ -555,7 +555,7 @@ namespace RunestoneRecords
         /// Changes only the in-memory value. PersistTrackerPosition or PersistTrackerLayout writes
         /// it to the config.
         /// </summary>
-        internal void SaveTrackerPosition(UnityEngine.Vector2 value)
+        internal void SaveTrackerPosition(Vector2 value)
         {
             trackerPosition = value;
         }
@@ -565,7 +565,7 @@ namespace RunestoneRecords
             trackerScaleValue = value;
         }
 
-        internal void PersistWindowSize(UnityEngine.Vector2 value)
+        internal void PersistWindowSize(Vector2 value)
         {
             // Sizes are stored in whole UI units, for example 1080.4 becomes 1080.
             windowWidth.Value = Mathf.Round(value.x);
