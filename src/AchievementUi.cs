@@ -196,7 +196,6 @@ internal sealed class AchievementNestedScrollRect : ScrollRect
         {
             return;
         }
-        Vector2 original = requested;
         // The parent receives the unused share of the delta. For example, sensitivity 260 with
         // delta 1 requests 260. If the child moves 100, the parent gets a delta of about 0.615.
         eventData.scrollDelta = requested * Mathf.Clamp01(
@@ -209,7 +208,7 @@ internal sealed class AchievementNestedScrollRect : ScrollRect
         {
             // The delta is restored even if the parent throws, so later receivers see the original
             // event.
-            eventData.scrollDelta = original;
+            eventData.scrollDelta = requested;
         }
     }
 }
